@@ -861,6 +861,9 @@ namespace SupremaFirmware2DeviceConnector
                                         userName = System.Text.Encoding.ASCII.GetString(userFaceExBlob[i].name).TrimEnd('\0');
                                         tableFingerInformation = GetUserExTemplates(userFaceExBlob[i], userFaceExBlob[i].user.numFingers);
                                         tableFacesInformation = GetFacesExTemplates(userFaceExBlob[i], userFaceExBlob[i].user.numFaces);
+                                        userBlob[i].user = userFaceExBlob[i].user;
+                                        userBlob[i].cardObjs = userFaceExBlob[i].cardObjs;
+                                        userBlob[i].pin = userFaceExBlob[i].pin;
                                     }
                                     else
                                     {
@@ -1145,6 +1148,9 @@ namespace SupremaFirmware2DeviceConnector
         {
             DataTable tableInformation = AccessUtils.AccessUtils.GenerateUserInformationTable();
             DataTable tableFingerInformation = AccessUtils.AccessUtils.GenerateFingerTable();
+            foreach (DataRow row in BuildAllUserInfoTable(true, true).Rows)
+                if (row[0].ToString() == ID.ToString())
+                    tableInformation.ImportRow(row);
             return tableInformation;
         }
 
@@ -1688,6 +1694,7 @@ namespace SupremaFirmware2DeviceConnector
                 if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                 {
                     LogMessage("Read card error: " + result);
+                    StartRealTimeReads();
                     return "-1";
                 }
 
