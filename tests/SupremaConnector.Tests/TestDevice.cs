@@ -8,7 +8,8 @@ using Connector = SupremaFirmware2DeviceConnector.SupremaFirmware2DeviceConnecto
 namespace SupremaConnector.Tests
 {
     /// <summary>
-    /// Connectors as the program creates them, each with a stand-in terminal at a loopback address of its own.
+    /// Connectors as the program creates them, each with a stand-in terminal at a loopback address of its own
+    /// whose device id is the connector's id.
     /// </summary>
     internal static class TestDevice
     {
@@ -30,7 +31,7 @@ namespace SupremaConnector.Tests
         public static Connector Connect(out StandInTerminal terminal, bool faceEx = false, bool realTimeMovs = false, int addHoursInDaylightSavings = 0)
         {
             int port = NextPort();
-            terminal = StandInTerminal.Place(Ip, port, (uint)(500000 + port), faceEx);
+            terminal = StandInTerminal.Place(Ip, port, (uint)port, faceEx);
             Connector connector = Create(port, faceEx, realTimeMovs, 0, null, addHoursInDaylightSavings);
             Assert.True(connector.ConnectEthernet());
             return connector;
