@@ -221,12 +221,13 @@ namespace SupremaServer
             if (terminal == null)
                 return NOT_CONNECTED;
 
-            for (int i = 0; i < uidCount; i++)
-            {
-                StandInTerminal.User user = terminal.FindUser(ReadUserID(uids + i * USER_ID_SIZE));
-                if (user == null)
-                    return (int)BS2ErrorCode.BS_SDK_ERROR_USER_NOT_FOUND;
+            List<StandInTerminal.User> users = FindUsers(terminal, uids, uidCount);
+            if (users == null)
+                return (int)BS2ErrorCode.BS_SDK_ERROR_USER_NOT_FOUND;
 
+            for (int i = 0; i < users.Count; i++)
+            {
+                StandInTerminal.User user = users[i];
                 BS2UserBlob blob = Util.AllocateStructure<BS2UserBlob>();
                 blob.user = ReadHeader(user, user.Faces.Count);
                 blob.setting = user.Setting;
@@ -246,12 +247,13 @@ namespace SupremaServer
             if (terminal == null)
                 return NOT_CONNECTED;
 
-            for (int i = 0; i < uidCount; i++)
-            {
-                StandInTerminal.User user = terminal.FindUser(ReadUserID(uids + i * USER_ID_SIZE));
-                if (user == null)
-                    return (int)BS2ErrorCode.BS_SDK_ERROR_USER_NOT_FOUND;
+            List<StandInTerminal.User> users = FindUsers(terminal, uids, uidCount);
+            if (users == null)
+                return (int)BS2ErrorCode.BS_SDK_ERROR_USER_NOT_FOUND;
 
+            for (int i = 0; i < users.Count; i++)
+            {
+                StandInTerminal.User user = users[i];
                 BS2UserFaceExBlob blob = Util.AllocateStructure<BS2UserFaceExBlob>();
                 blob.user = ReadHeader(user, user.FaceExImages.Count);
                 blob.setting = user.Setting;
@@ -344,11 +346,11 @@ namespace SupremaServer
             if (terminal == null)
                 return NOT_CONNECTED;
 
-            for (int i = 0; i < uidCount; i++)
-            {
-                if (!terminal.Users.Remove(terminal.FindUser(ReadUserID(uids + i * USER_ID_SIZE))))
-                    return (int)BS2ErrorCode.BS_SDK_ERROR_USER_NOT_FOUND;
-            }
+            List<StandInTerminal.User> users = FindUsers(terminal, uids, uidCount);
+            if (users == null)
+                return (int)BS2ErrorCode.BS_SDK_ERROR_USER_NOT_FOUND;
+
+            terminal.Users.RemoveAll(users.Contains);
             return SUCCESS;
         }
 
@@ -523,11 +525,22 @@ namespace SupremaServer
             return SUCCESS;
         }
 
-        private static string ReadUserID(IntPtr uid)
+        /// <summary>
+        /// The users with the given ids (32 bytes each), or null when one of them is not on the terminal.
+        /// </summary>
+        private static List<StandInTerminal.User> FindUsers(StandInTerminal terminal, IntPtr uids, uint uidCount)
         {
-            byte[] bytes = new byte[USER_ID_SIZE];
-            Marshal.Copy(uid, bytes, 0, USER_ID_SIZE);
-            return Encoding.UTF8.GetString(bytes).TrimEnd('\0');
+            List<StandInTerminal.User> users = new List<StandInTerminal.User>();
+            byte[] uid = new byte[USER_ID_SIZE];
+            for (int i = 0; i < uidCount; i++)
+            {
+                Marshal.Copy(uids + i * USER_ID_SIZE, uid, 0, USER_ID_SIZE);
+                StandInTerminal.User user = terminal.FindUser(Encoding.UTF8.GetString(uid).TrimEnd('\0'));
+                if (user == null)
+                    return null;
+                users.Add(user);
+            }
+            return users;
         }
 
         private static BS2User ReadHeader(StandInTerminal.User user, int numFaces)
