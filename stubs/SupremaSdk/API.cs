@@ -41,7 +41,7 @@ namespace SupremaServer
 
         public static int BS2_Initialize(IntPtr context)
         {
-            return GCHandle.FromIntPtr(context).Target is Context ? (int)BS2ErrorCode.BS_SDK_SUCCESS : (int)BS2ErrorCode.BS_SDK_ERROR_INVALID_PARAM;
+            return (int)BS2ErrorCode.BS_SDK_SUCCESS;
         }
 
         public static void BS2_ReleaseContext(IntPtr context)
@@ -54,10 +54,15 @@ namespace SupremaServer
             Marshal.FreeHGlobal(obj);
         }
 
+        private static Dictionary<uint, StandInTerminal> Devices(IntPtr context)
+        {
+            return ((Context)GCHandle.FromIntPtr(context).Target).devices;
+        }
+
         private static StandInTerminal Device(IntPtr context, uint deviceID)
         {
             StandInTerminal terminal;
-            ((Context)GCHandle.FromIntPtr(context).Target).devices.TryGetValue(deviceID, out terminal);
+            Devices(context).TryGetValue(deviceID, out terminal);
             return terminal;
         }
 
@@ -72,7 +77,7 @@ namespace SupremaServer
                 return (int)BS2ErrorCode.BS_SDK_ERROR_CANNOT_CONNECT_SOCKET;
 
             deviceID = terminal.DeviceID;
-            ((Context)GCHandle.FromIntPtr(context).Target).devices[deviceID] = terminal;
+            Devices(context)[deviceID] = terminal;
             return SUCCESS;
         }
 
@@ -82,11 +87,8 @@ namespace SupremaServer
             if (terminal == null)
                 return NOT_CONNECTED;
 
-            lock (terminal.Log)
-            {
-                terminal.monitors.Remove(context);
-            }
-            ((Context)GCHandle.FromIntPtr(context).Target).devices.Remove(deviceID);
+            terminal.Monitor(context, null);
+            Devices(context).Remove(deviceID);
             return SUCCESS;
         }
 
@@ -137,10 +139,7 @@ namespace SupremaServer
             if (terminal == null)
                 return NOT_CONNECTED;
 
-            lock (terminal.Log)
-            {
-                terminal.monitors[context] = cbOnLogReceived;
-            }
+            terminal.Monitor(context, cbOnLogReceived);
             return SUCCESS;
         }
 
@@ -150,10 +149,7 @@ namespace SupremaServer
             if (terminal == null)
                 return NOT_CONNECTED;
 
-            lock (terminal.Log)
-            {
-                terminal.monitors.Remove(context);
-            }
+            terminal.Monitor(context, null);
             return SUCCESS;
         }
 
@@ -408,7 +404,14 @@ namespace SupremaServer
 
             if (cbReadyToScan != null)
                 cbReadyToScan(deviceID, templateIndex);
-            return (int)terminal.ScanFinger(ref finger, templateIndex, quality);
+            StandInTerminal.Finger placed;
+            if (!terminal.fingers.TryTake(out placed, StandInTerminal.ScanTimeout))
+                return (int)BS2ErrorCode.BS_SDK_ERROR_TIMEOUT;
+            if (placed.Quality < quality)
+                return (int)BS2ErrorCode.BS_SDK_ERROR_CAPTURE_LOW_QUALITY;
+
+            Array.Copy(placed.Template, 0, finger.data, templateIndex * FINGER_TEMPLATE_SIZE, FINGER_TEMPLATE_SIZE);
+            return SUCCESS;
         }
 
         /// <summary>

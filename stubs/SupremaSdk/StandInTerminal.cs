@@ -30,7 +30,7 @@ namespace SupremaServer
             public byte OperatorLevel;
         }
 
-        private class Finger
+        internal class Finger
         {
             public byte[] Template;
             public byte Quality;
@@ -50,9 +50,9 @@ namespace SupremaServer
         public int Reboots;
 
         internal TimeSpan clockOffset = TimeSpan.Zero;
-        internal readonly Dictionary<IntPtr, API.OnLogReceived> monitors = new Dictionary<IntPtr, API.OnLogReceived>();
+        private readonly Dictionary<IntPtr, API.OnLogReceived> monitors = new Dictionary<IntPtr, API.OnLogReceived>();
         internal readonly BlockingCollection<long> cards = new BlockingCollection<long>();
-        private readonly BlockingCollection<Finger> fingers = new BlockingCollection<Finger>();
+        internal readonly BlockingCollection<Finger> fingers = new BlockingCollection<Finger>();
         private uint lastEventID;
 
         private StandInTerminal(uint deviceID, bool faceEx)
@@ -144,16 +144,16 @@ namespace SupremaServer
             Slaves.Add(new BS2Rs485SlaveDevice { deviceID = deviceID, deviceType = (ushort)deviceType, enableOSDP = enableOSDP ? (byte)1 : (byte)0, connected = 1 });
         }
 
-        internal BS2ErrorCode ScanFinger(ref BS2Fingerprint fingerprint, uint templateIndex, uint quality)
+        /// <summary>Sends the events logged from now on to the context's callback; null stops sending them.</summary>
+        internal void Monitor(IntPtr context, API.OnLogReceived callback)
         {
-            Finger finger;
-            if (!fingers.TryTake(out finger, ScanTimeout))
-                return BS2ErrorCode.BS_SDK_ERROR_TIMEOUT;
-            if (finger.Quality < quality)
-                return BS2ErrorCode.BS_SDK_ERROR_CAPTURE_LOW_QUALITY;
-
-            Array.Copy(finger.Template, 0, fingerprint.data, templateIndex * finger.Template.Length, finger.Template.Length);
-            return BS2ErrorCode.BS_SDK_SUCCESS;
+            lock (Log)
+            {
+                if (callback == null)
+                    monitors.Remove(context);
+                else
+                    monitors[context] = callback;
+            }
         }
 
         internal List<BS2Event> EventsAfter(uint eventID, uint amount)
@@ -161,9 +161,7 @@ namespace SupremaServer
             lock (Log)
             {
                 List<BS2Event> events = Log.FindAll(log => log.id > eventID);
-                if (amount > 0 && events.Count > amount)
-                    events.RemoveRange((int)amount, events.Count - (int)amount);
-                return events;
+                return events.GetRange(0, (int)Math.Min(amount, (uint)events.Count));
             }
         }
     }
