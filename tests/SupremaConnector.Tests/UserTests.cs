@@ -69,6 +69,23 @@ namespace SupremaConnector.Tests
         }
 
         [Fact]
+        public void SetCompleteUserInfo_SendsOnlyTheCardsAndFacesItWrites()
+        {
+            var connector = TestDevice.Connect(out StandInTerminal terminal);
+            connector.SetCompleteUserInfo(1, "Ana", 1, true, 0, 70001u, 0, new byte[0], 0, null);
+            connector.SetCompleteUserInfo(2, "Rui", 2, true, 0, 70002u, 0, new byte[0], 0, null);
+            DataTable faces = TestDevice.Faces(TestDevice.Bytes(16384, 7), TestDevice.Bytes(90240, 8));
+            faces.Rows.Add(1, "", 0, DBNull.Value, 1, 0, DBNull.Value);
+
+            Assert.True(connector.SetCompleteUserInfo(3, "Eva", 3, true, 0, "88;abc", 0, new byte[0], 0, 1, faces));
+
+            StandInTerminal.User user = terminal.FindUser("3");
+            Assert.Equal("88", connector.GetUserInfo(3).Rows[0]["card"]);
+            Assert.Single(user.Cards);
+            Assert.Single(user.Faces);
+        }
+
+        [Fact]
         public void GetUserInfo_ReturnsThatUserOrAnEmptyTable()
         {
             var connector = TestDevice.Connect(out StandInTerminal terminal);

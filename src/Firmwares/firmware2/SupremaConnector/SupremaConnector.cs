@@ -620,6 +620,7 @@ namespace SupremaFirmware2DeviceConnector
                             if (!long.TryParse(rfid.Trim(), out long enrolledNumber))
                             {
                                 LogMessage($"RFID inválido: '{rfid}'");
+                                userArray[0].user.numCards -= 1;
                                 continue;
                             }
 
@@ -686,6 +687,8 @@ namespace SupremaFirmware2DeviceConnector
                             }
                         }
                     }
+
+                    userArray[0].user.numFaces = Math.Min(userArray[0].user.numFaces, Convert.ToByte(numOfTemplate));
 
                     // faces
                     if (numOfTemplate > 0)
