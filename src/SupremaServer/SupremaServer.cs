@@ -55,7 +55,12 @@ namespace SupremaServer
 
                 _clients.RemoveAll(delegate (TcpClient client)
                 {
-                    bool closed = client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0;
+                    // nothing reads what a terminal sends: drop it, so that a terminal that sent and then closed is seen closed
+                    int received = 1;
+                    SocketError error;
+                    while (received > 0 && client.Client.Poll(0, SelectMode.SelectRead))
+                        received = client.Client.Receive(new byte[4096], 0, 4096, SocketFlags.None, out error);
+                    bool closed = received == 0;
                     if (closed)
                         client.Close();
                     return closed;

@@ -68,6 +68,14 @@ namespace SupremaConnector.Tests
             terminal.Close();
             System.Threading.Thread.Sleep(100);
             Assert.False(connector.CheckConnection());
+
+            terminal = new TcpClient();
+            terminal.Connect(IPAddress.Loopback, serverPort);
+            terminal.GetStream().Write(new byte[] { 1, 2, 3 }, 0, 3);
+            Assert.True(connector.CheckConnection());
+            terminal.Close();
+            System.Threading.Thread.Sleep(100);
+            Assert.False(connector.CheckConnection());
         }
 
         [Theory]
