@@ -22,7 +22,8 @@ namespace DeviceConnections
         ReadCard,
         ReadFingerPrint,
         StartEnroll,
-        CancelEnrollment
+        CancelEnrollment,
+        ConnectEthernet
     }
 
     public enum TimeTrackDevicesType

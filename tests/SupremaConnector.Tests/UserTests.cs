@@ -25,7 +25,7 @@ namespace SupremaConnector.Tests
 
             StandInTerminal.User user = terminal.FindUser("1");
             Assert.Equal("Ana", user.Name);
-            Assert.Equal(BitConverter.GetBytes(1234), user.Pin.Take(4));
+            Assert.Equal(SHA256.HashData(Encoding.ASCII.GetBytes("1234")), user.Pin);
             Assert.Equal(2, user.Cards.Count);
             Assert.Equal(Templates.Skip(768), user.Fingers[1].data);
             Assert.Equal(image, user.Faces[0].imageData);
@@ -66,6 +66,20 @@ namespace SupremaConnector.Tests
             Assert.Equal("Eva", user["name"]);
             Assert.Equal("222", user["card"]);
             Assert.Equal(jpeg, (byte[])((DataTable)user["faces"]).Rows[0]["templateBytes"]);
+        }
+
+        [Fact]
+        public void FaceExTerminal_RejectedEnrolmentFailsAndRealTimeResumes()
+        {
+            var connector = TestDevice.Connect(out StandInTerminal terminal, faceEx: true, realTimeMovs: true);
+            bool verified = false;
+            connector.DeviceUserVerify += (sender, e) => verified = true;
+
+            Assert.False(connector.SetCompleteUserInfo(9, "Eva", 1234, true, 0, "111", 0, new byte[0], 0, 1, TestDevice.Faces(new byte[0], TestDevice.Bytes(50000, 9))));
+
+            Assert.Empty(terminal.Users);
+            terminal.Authenticate("1", BS2EventCodeEnum.VERIFY_SUCCESS_CARD, BS2TNAKeyEnum.KEY1);
+            Assert.True(verified);
         }
 
         [Fact]

@@ -86,6 +86,7 @@ namespace SupremaFirmware2DeviceConnector
                 IntPtr ipAsIntPtr = Marshal.StringToHGlobalAnsi(_ip);
 
                 BS2ErrorCode result = (BS2ErrorCode)API.BS2_ConnectDeviceViaIP(_sdkContext, ipAsIntPtr, (ushort)_port, out deviceID);
+                Marshal.FreeHGlobal(ipAsIntPtr);
                 if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                 {
                     LogMessage("API.BS2_ConnectDeviceViaIP:  " + result);
@@ -96,6 +97,11 @@ namespace SupremaFirmware2DeviceConnector
                     result = (BS2ErrorCode)API.BS2_GetDeviceInfoEx(_sdkContext, deviceID, out deviceInfo, out deviceInfoEx);
                 else
                     result = (BS2ErrorCode)API.BS2_GetDeviceInfo(_sdkContext, deviceID, out deviceInfo);
+                if (result != BS2ErrorCode.BS_SDK_SUCCESS)
+                {
+                    LogMessage("API.BS2_GetDeviceInfo:  " + result);
+                    throw new Exception("BS2_GetDeviceInfo");
+                }
 
                 _connected = true;
 
@@ -107,7 +113,7 @@ namespace SupremaFirmware2DeviceConnector
             {
                 _connected = false;
                 LogMessage("ConnectEthernet: " + exc.Message, exc);
-                _lastError = LastError.ReadFingerPrint;                
+                _lastError = LastError.ConnectEthernet;                
                 _lastErrorString = GetStringFromLastError();
                 ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(_idDevice, _name, _ip, DateTime.Now, _lastErrorString));
                 return false;
@@ -257,6 +263,7 @@ namespace SupremaFirmware2DeviceConnector
                 if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                 {
                     LogMessage("BS2_SetDeviceTime: " + result);
+                    StartRealTimeReads();
                     return false;
                 }
 
@@ -346,11 +353,11 @@ namespace SupremaFirmware2DeviceConnector
                             if (BS2ErrorCode.BS_SDK_SUCCESS == pinResult)
                             {
                                 Marshal.Copy(pinHash, userFaceArray[0].pin, 0, 32);
-
-                                //Free resources
-                                Marshal.FreeHGlobal(pinPtr);
-                                Marshal.FreeHGlobal(pinHash);
                             }
+
+                            //Free resources
+                            Marshal.FreeHGlobal(pinPtr);
+                            Marshal.FreeHGlobal(pinHash);
                         }                        
                     }
 
@@ -490,6 +497,8 @@ namespace SupremaFirmware2DeviceConnector
                                     {
                                         var faceExUnwarpedSize = Marshal.SizeOf(typeof(BS2FaceExUnwarped));
                                         var faceStorageSize = faceExUnwarpedSize + (int)fileSize;
+                                        if (userFaceArray[0].faceExObjs != IntPtr.Zero)
+                                            Marshal.FreeHGlobal(userFaceArray[0].faceExObjs);
                                         userFaceArray[0].faceExObjs = Marshal.AllocHGlobal(faceStorageSize);
                                         IntPtr faceStoragePtr = userFaceArray[0].faceExObjs;
 
@@ -499,6 +508,7 @@ namespace SupremaFirmware2DeviceConnector
                                         Marshal.StructureToPtr(faceUnwarped, faceStoragePtr, false);
                                         faceStoragePtr += faceExUnwarpedSize;
                                         Util.CopyMemory(faceStoragePtr, pFile, fileSize);
+                                        Marshal.FreeHGlobal(pFile);
 
                                         userFaceArray[0].user.numFaces = 1;
                                     }
@@ -531,6 +541,7 @@ namespace SupremaFirmware2DeviceConnector
                     if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                     {
                         LogMessage("result API.BS2_EnrolUser : " + result);
+                        StartRealTimeReads();
                         return false;
                     }
                 }
@@ -603,8 +614,12 @@ namespace SupremaFirmware2DeviceConnector
                     Array.Clear(userArray[0].pin, 0, 32);
                     if (Convert.ToBoolean(deviceInfo.pinSupported))
                     {
-                        var pin = BitConverter.GetBytes(password);
-                        Array.Copy(pin, 0, userArray[0].pin, 0, pin.Length);
+                        IntPtr pinPtr = Marshal.StringToHGlobalAnsi(password.ToString());
+                        IntPtr pinHash = Marshal.AllocHGlobal(32);
+                        if (BS2ErrorCode.BS_SDK_SUCCESS == (BS2ErrorCode)API.BS2_MakePinCode(_sdkContext, pinPtr, pinHash))
+                            Marshal.Copy(pinHash, userArray[0].pin, 0, 32);
+                        Marshal.FreeHGlobal(pinPtr);
+                        Marshal.FreeHGlobal(pinHash);
                     }
 
                     // cards
@@ -999,8 +1014,9 @@ namespace SupremaFirmware2DeviceConnector
 
                 return tableInformation;
             }
-            catch 
+            catch (Exception exc)
             {
+                LogMessage("GetUserTemplates: " + exc.Message, exc);
                 return tableInformation;
             }
         }
@@ -1038,8 +1054,9 @@ namespace SupremaFirmware2DeviceConnector
 
                 return tableInformation;
             }
-            catch 
+            catch (Exception exc)
             {
+                LogMessage("GetUserExTemplates: " + exc.Message, exc);
                 return tableInformation;
             }
         }
