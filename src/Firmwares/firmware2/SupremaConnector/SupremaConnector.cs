@@ -1096,8 +1096,9 @@ namespace SupremaFirmware2DeviceConnector
                 }
                 return tableInformation;
             }
-            catch
+            catch (Exception exc)
             {
+                LogMessage("GetFacesTemplates: " + exc.Message, exc);
                 return tableInformation;
             }
         }
