@@ -508,10 +508,10 @@ namespace SupremaFirmware2DeviceConnector
                                         Marshal.StructureToPtr(faceUnwarped, faceStoragePtr, false);
                                         faceStoragePtr += faceExUnwarpedSize;
                                         Util.CopyMemory(faceStoragePtr, pFile, fileSize);
-                                        Marshal.FreeHGlobal(pFile);
 
                                         userFaceArray[0].user.numFaces = 1;
                                     }
+                                    Marshal.FreeHGlobal(pFile);
                                 }
                             }
                         }
