@@ -919,7 +919,7 @@ namespace SupremaFirmware2DeviceConnector
                                             LogMessage("userId: " + userID + ", card: " + enrolledNumber);
                                         }
                                     }
-                                    catch { enrolledNumber = ""; }
+                                    catch (Exception exc) { LogMessage("userId: " + userID + ", card: " + exc.Message, exc); enrolledNumber = ""; }
 
                                     tableAllInfo.Rows.Add
                                         (
