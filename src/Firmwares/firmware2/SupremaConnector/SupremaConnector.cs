@@ -1386,7 +1386,7 @@ namespace SupremaFirmware2DeviceConnector
 
                         API.BS2_ReleaseObject(eventPtr);
                     }
-                    if (eventCount < 1024)
+                    if (eventCount < queryMax)
                     {
                         break;
                     }
@@ -2036,7 +2036,7 @@ namespace SupremaFirmware2DeviceConnector
                 
                 BS2Fingerprint fpScanned = Util.AllocateStructure<BS2Fingerprint>();
                 
-                for (uint i = 0; i < 2;)
+                for (uint i = 0; i < NUMBER_OF_SCANS;)
                 {
                     LogMessage("Trying to scan finger.");
                     result = (BS2ErrorCode)API.BS2_ScanFingerprint(_sdkContext, deviceID, ref fpScanned, i, 40, (byte)templateFormat, cbFingerOnReadyToScan);
