@@ -849,7 +849,7 @@ namespace SupremaFirmware2DeviceConnector
                 {
                     if (userCount != 0)
                     {
-                        IntPtr ptrCard = UserPtr;
+                        IntPtr userIdPtr = UserPtr;
                         BS2UserBlob[] userBlob = new BS2UserBlob[USER_PAGE_SIZE];
 
                         Console.WriteLine("Number of users : ({0}).", userCount);
@@ -863,9 +863,9 @@ namespace SupremaFirmware2DeviceConnector
                             BS2UserFaceExBlob[] userFaceExBlob = new BS2UserFaceExBlob[queryCount];
 
                             if(FaceEx)
-                                result = (BS2ErrorCode)API.BS2_GetUserDatasFaceEx(_sdkContext, deviceID, ptrCard, queryCount, userFaceExBlob, 0xFFFF);
+                                result = (BS2ErrorCode)API.BS2_GetUserDatasFaceEx(_sdkContext, deviceID, userIdPtr, queryCount, userFaceExBlob, 0xFFFF);
                             else
-                                result = (BS2ErrorCode)API.BS2_GetUserDatas(_sdkContext, deviceID, ptrCard, queryCount, userBlob, 0xFFFF);
+                                result = (BS2ErrorCode)API.BS2_GetUserDatas(_sdkContext, deviceID, userIdPtr, queryCount, userBlob, 0xFFFF);
 
                             if (result == BS2ErrorCode.BS_SDK_SUCCESS)
                             {
@@ -941,7 +941,7 @@ namespace SupremaFirmware2DeviceConnector
                                 }
 
                                 numRead += queryCount;
-                                ptrCard = ptrCard + ((int)queryCount * 32);
+                                userIdPtr = userIdPtr + ((int)queryCount * 32);
                             }
                             else
                             {
@@ -1069,7 +1069,7 @@ namespace SupremaFirmware2DeviceConnector
                 {
                     
                     Type ptrFaceType = typeof(BS2Face);
-                    int perFingerSize = Marshal.SizeOf(ptrFaceType);
+                    int perFaceSize = Marshal.SizeOf(ptrFaceType);
                     
                     IntPtr ptr = userBlob.faceObjs;
                     
@@ -1091,7 +1091,7 @@ namespace SupremaFirmware2DeviceConnector
                             }
                         );
 
-                        ptr = ptr + perFingerSize;
+                        ptr = ptr + perFaceSize;
                     }
                 }
                 return tableInformation;
@@ -1113,7 +1113,7 @@ namespace SupremaFirmware2DeviceConnector
                 {
 
                     Type ptrFaceType = typeof(BS2FaceExWarped);
-                    int facePerUserApiVersionSize = Marshal.SizeOf(ptrFaceType);
+                    int perFaceSize = Marshal.SizeOf(ptrFaceType);
 
                     IntPtr faceStartAddress = userBlob.faceExObjs;
 
@@ -1121,10 +1121,10 @@ namespace SupremaFirmware2DeviceConnector
                     {
                         BS2FaceExWarped faceStruct = (BS2FaceExWarped)Marshal.PtrToStructure(faceStartAddress, ptrFaceType);
 
-                        var faceOffset = 0;
+                        var bytesWritten = 0;
                         var faceImageSize = (int)faceStruct.imageLen;
-                        var faceManagedBuffer = Marshal.AllocHGlobal(faceImageSize);
-                        Marshal.Copy(faceStruct.imageData, 0, faceManagedBuffer, faceImageSize);
+                        var faceImageBuffer = Marshal.AllocHGlobal(faceImageSize);
+                        Marshal.Copy(faceStruct.imageData, 0, faceImageBuffer, faceImageSize);
                         var userIdOfFace = Encoding.ASCII.GetString(userBlob.user.userID).TrimEnd('\0');
                         foreach (char invalidChar in Path.GetInvalidFileNameChars())
                         {
@@ -1133,9 +1133,9 @@ namespace SupremaFirmware2DeviceConnector
                         var pathOfFace = $@"{_idDevice}-{userIdOfFace}-{facesOfUserCount}.jpg";
                         LogMessage("pathOfImage: " + pathOfFace);
                         var facestream = new FileStream(pathOfFace, FileMode.Create, FileAccess.Write);
-                        WriteFile(facestream.Handle, faceManagedBuffer, (int)faceStruct.imageLen, out faceOffset, IntPtr.Zero);
+                        WriteFile(facestream.Handle, faceImageBuffer, (int)faceStruct.imageLen, out bytesWritten, IntPtr.Zero);
                         facestream.Close();
-                        Marshal.FreeHGlobal(faceManagedBuffer);
+                        Marshal.FreeHGlobal(faceImageBuffer);
                         tableInformation.Rows.Add
                         (
                             new object[]
@@ -1150,7 +1150,7 @@ namespace SupremaFirmware2DeviceConnector
                             }
                         );
 
-                        faceStartAddress = faceStartAddress + facePerUserApiVersionSize;
+                        faceStartAddress = faceStartAddress + perFaceSize;
                     }
                 }
                 return tableInformation;
@@ -2022,9 +2022,9 @@ namespace SupremaFirmware2DeviceConnector
                 byte[] genTemplate = new byte[TEMPLATE_SIZE];
                 _templateFinal = new byte[768];
 
-                BS2FingerprintConfig fingerPrintConfigPtr;
+                BS2FingerprintConfig fingerprintConfig;
                 
-                BS2ErrorCode result = (BS2ErrorCode)API.BS2_GetFingerprintConfig(_sdkContext, deviceID, out fingerPrintConfigPtr);
+                BS2ErrorCode result = (BS2ErrorCode)API.BS2_GetFingerprintConfig(_sdkContext, deviceID, out fingerprintConfig);
                 if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                 {
                     LogMessage("Got error, " + result);
@@ -2032,7 +2032,7 @@ namespace SupremaFirmware2DeviceConnector
                     return _templateFinal;
                 }
                 
-                templateFormat = (BS2FingerprintTemplateFormatEnum)fingerPrintConfigPtr.templateFormat;
+                templateFormat = (BS2FingerprintTemplateFormatEnum)fingerprintConfig.templateFormat;
                 
                 BS2Fingerprint fpScanned = Util.AllocateStructure<BS2Fingerprint>();
                 
@@ -2617,8 +2617,8 @@ namespace SupremaFirmware2DeviceConnector
 
             foreach (string mode in authModes)
             {
-                var ss = Convert.ToUInt32(mode);
-                config.authSchedule[ss] = 1;
+                var modeIndex = Convert.ToUInt32(mode);
+                config.authSchedule[modeIndex] = 1;
             }
 
             config.useGlobalAPB = 0; // off
