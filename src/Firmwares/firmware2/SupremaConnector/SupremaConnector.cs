@@ -929,7 +929,7 @@ namespace SupremaFirmware2DeviceConnector
                                                 userName,                                   //userName
                                                 password,                                   //password
                                                 privilege,                                  //privilege
-                                                Convert.ToBoolean(true),                    //Enable
+                                                true,                                       //Enable
                                                 enrolledNumber,                             //card
                                                 tableFingerInformation.Copy(),              //table fingers
                                                 true,                                       //has fingerprint
@@ -1168,7 +1168,6 @@ namespace SupremaFirmware2DeviceConnector
         private DataTable ReadUser(uint ID)
         {
             DataTable tableInformation = AccessUtils.AccessUtils.GenerateUserInformationTable();
-            DataTable tableFingerInformation = AccessUtils.AccessUtils.GenerateFingerTable();
             foreach (DataRow row in BuildAllUserInfoTable(true, true).Rows)
                 if (row[0].ToString() == ID.ToString())
                     tableInformation.ImportRow(row);
@@ -2018,8 +2017,6 @@ namespace SupremaFirmware2DeviceConnector
             try
             {
                 BS2FingerprintTemplateFormatEnum templateFormat = BS2FingerprintTemplateFormatEnum.FORMAT_SUPREMA;
-                string strResult = string.Empty;
-                byte[] genTemplate = new byte[TEMPLATE_SIZE];
                 _templateFinal = new byte[768];
 
                 BS2FingerprintConfig fingerprintConfig;
@@ -2535,9 +2532,7 @@ namespace SupremaFirmware2DeviceConnector
         }
         public override bool SupremaRemoveDoor()
         {
-            BS2ErrorCode result = BS2ErrorCode.BS_SDK_SUCCESS;
-
-            result = (BS2ErrorCode)API.BS2_RemoveAllDoor(_sdkContext, deviceID);
+            BS2ErrorCode result = (BS2ErrorCode)API.BS2_RemoveAllDoor(_sdkContext, deviceID);
             return result == BS2ErrorCode.BS_SDK_SUCCESS;
         }
 
@@ -2595,9 +2590,7 @@ namespace SupremaFirmware2DeviceConnector
 
             int doorSize = Marshal.SizeOf(typeof(BS2Door));
             IntPtr doorParam = Marshal.AllocHGlobal(doorSize);
-            IntPtr tmp = doorParam;
-            Marshal.StructureToPtr(door, tmp, false);
-            tmp += doorSize;
+            Marshal.StructureToPtr(door, doorParam, false);
 
             BS2ErrorCode result = (BS2ErrorCode)API.BS2_SetDoor(_sdkContext, deviceID, doorParam, 1);
             LogMessage("SupremaAddDoor result: " + result);
@@ -2707,7 +2700,7 @@ namespace SupremaFirmware2DeviceConnector
                 ptr = retSlavePtr;
                 for (int i = 0; i < retSlaveCount; ++i)
                 {
-                    BS2Rs485SlaveDevice info = ((BS2Rs485SlaveDevice)Marshal.PtrToStructure(ptr, typeof(BS2Rs485SlaveDevice)));
+                    BS2Rs485SlaveDevice info = (BS2Rs485SlaveDevice)Marshal.PtrToStructure(ptr, typeof(BS2Rs485SlaveDevice));
                     if (settingDeviceIds.Contains(info.deviceID))
                     {
                         if (info.enableOSDP != 1)
