@@ -8,7 +8,7 @@ using Connector = SupremaFirmware2DeviceConnector.SupremaFirmware2DeviceConnecto
 namespace SupremaExample
 {
     /// <summary>
-    /// Runs SupremaFirmware2DeviceConnector through its jobs against a stand-in terminal.
+    /// Runs SupremaFirmware2DeviceConnector against a stand-in terminal: connect, users, real time, the log, disconnect.
     /// Usage: SupremaExample [terminal ip, default this machine's loopback address] [terminal port, default 51211]
     /// </summary>
     class Program
