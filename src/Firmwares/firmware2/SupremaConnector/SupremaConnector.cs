@@ -18,7 +18,6 @@ namespace SupremaFirmware2DeviceConnector
         protected BS2SimpleDeviceInfo deviceInfo;
         protected BS2SimpleDeviceInfoEx deviceInfoEx;
         private const int USER_PAGE_SIZE = 1024;
-        private const int TEMPLATE_SIZE = 384;
         private const int NUMBER_OF_SCANS = 2;        
         private byte[] _templateFinal;
         private const String ACCESS_GROUP_NAME = "AccessGroup";
